@@ -1,0 +1,14 @@
+using Resto.Front.Api.Data.Orders;
+
+namespace SailPlayPlugin.App.Extensions
+{
+    public static class DeliveryOrderExtensions
+    {
+        public static bool IsNorvimexDelivery(this IDeliveryOrder deliveryOrder)
+        {
+            string? OriginName = (deliveryOrder as IOrder)?.OriginName;
+
+            return OriginName?.ToUpper() == "EVO";
+        }
+    }
+}
