@@ -32,14 +32,15 @@ namespace Resto.Front.Api.Host
 
         public ICredentials AuthenticateByPin(string pin) => _front.Authenticate(pin);
 
-        public IOrder GetOrderById(Guid orderId) => _front.Find(orderId);
+        public IOrder GetOrderById(Guid orderId) => _front.Find(orderId).Snapshot();
 
-        public IOrder TryGetOrderById(Guid orderId) => Locked(() => _front.OrderList.FirstOrDefault(order => order.Id == orderId));
+        public IOrder TryGetOrderById(Guid orderId) => Locked(() => _front.OrderList.FirstOrDefault(order => order.Id == orderId)?.Snapshot());
 
         public IReadOnlyList<IOrder> GetOrders(bool includeDeleted = false, bool includeStorned = false) =>
             Locked(() => _front.OrderList
                 .Where(order => includeDeleted || order.Status != OrderStatus.Deleted)
                 .Where(order => includeStorned || !order.IsStorned)
+                .Select(order => order.Snapshot())
                 .ToList<IOrder>());
 
         public string TryGetOrderExternalDataByKey(IOrder order, string key) =>
@@ -97,18 +98,13 @@ namespace Resto.Front.Api.Host
                 session.Apply();
             }
 
-            foreach (var orderId in session.OrderIds)
-            {
-                _front.RaiseChanged(orderId);
-            }
-
             return session;
         }
 
         public void TryEditCurrentOrder(Action<(IOrder order, IOperationService operationService, IViewManager viewManager)> edit)
         {
             var order = _front.OrderOnScreen ?? throw new NotSupportedException("No order is open on the screen");
-            edit((_front.Find(order.Id), _front.ScreenOperations, _front.ViewManager));
+            edit((_front.Find(order.Id).Snapshot(), _front.ScreenOperations, _front.ViewManager));
         }
 
         public IDisposable RegisterChequeTaskProcessor(IChequeTaskProcessor processor)

@@ -202,11 +202,11 @@ namespace Resto.Front.Api.Host
     public class FrontOrder : IOrder
     {
         internal readonly object Sync;
-        internal readonly List<IOrderRootItem> ItemList = new List<IOrderRootItem>();
-        internal readonly List<IPaymentItem> PaymentList = new List<IPaymentItem>();
-        internal readonly List<IGuest> GuestList = new List<IGuest>();
-        internal readonly List<Guid?> CustomerIdList = new List<Guid?>();
-        internal readonly Dictionary<string, string> ExternalDataValues = new Dictionary<string, string>();
+        internal List<IOrderRootItem> ItemList = new List<IOrderRootItem>();
+        internal List<IPaymentItem> PaymentList = new List<IPaymentItem>();
+        internal List<IGuest> GuestList = new List<IGuest>();
+        internal List<Guid?> CustomerIdList = new List<Guid?>();
+        internal Dictionary<string, string> ExternalDataValues = new Dictionary<string, string>();
 
         internal FrontOrder(object sync, int number, IUser cashier, IUser waiter, string originName)
         {
@@ -306,6 +306,21 @@ namespace Resto.Front.Api.Host
         public void AddCustomer(IClient client)
         {
             Add(CustomerIdList, client.Id);
+        }
+
+        /// <summary> A copy of the order as it is now: what the host hands to plug-ins. </summary>
+        internal FrontOrder Snapshot()
+        {
+            lock (Sync)
+            {
+                var copy = (FrontOrder)MemberwiseClone();
+                copy.ItemList = ItemList.ToList();
+                copy.PaymentList = PaymentList.ToList();
+                copy.GuestList = GuestList.ToList();
+                copy.CustomerIdList = CustomerIdList.ToList();
+                copy.ExternalDataValues = new Dictionary<string, string>(ExternalDataValues);
+                return copy;
+            }
         }
 
         internal static decimal ItemSum(IOrderRootItem item)

@@ -120,7 +120,7 @@ namespace Resto.Front.Api.Host
         /// <summary> Raises the change of an order that the host made (OrderChanged, or DeliveryOrderChanged for a delivery). </summary>
         public void RaiseChanged(Guid orderId)
         {
-            var order = Find(orderId);
+            var order = Find(orderId).Snapshot();
             if (order is FrontDeliveryOrder delivery)
             {
                 _deliveryOrderChanged.Raise(new EntityChangedEventArgs<IDeliveryOrder>(delivery, EntityEventType.Updated));
@@ -134,12 +134,13 @@ namespace Resto.Front.Api.Host
         /// <summary> Stornos a closed order. </summary>
         public void StornoOrder(IOrder order, IUser user)
         {
+            var storned = Find(order.Id);
             lock (Sync)
             {
-                Find(order.Id).IsStorned = true;
+                storned.IsStorned = true;
             }
 
-            _orderStorned.Raise((order, order.Id, user));
+            _orderStorned.Raise((storned.Snapshot(), order.Id, user));
         }
 
         /// <summary> Deletes an order unless a BeforeDeleteOrder subscriber cancels it with OperationCanceledException. </summary>
@@ -148,7 +149,7 @@ namespace Resto.Front.Api.Host
         {
             try
             {
-                _beforeDeleteOrder.Raise((order, user, ViewManager));
+                _beforeDeleteOrder.Raise((Find(order.Id).Snapshot(), user, ViewManager));
             }
             catch (OperationCanceledException)
             {
@@ -167,7 +168,7 @@ namespace Resto.Front.Api.Host
         public void OpenPaymentScreen(IOrder order)
         {
             OrderOnScreen = order;
-            _navigatingToPaymentScreen.Raise((order, new PointOfSale(), ScreenOperations, ViewManager, new PaymentScreenContext()));
+            _navigatingToPaymentScreen.Raise((Find(order.Id).Snapshot(), new PointOfSale(), ScreenOperations, ViewManager, new PaymentScreenContext()));
         }
 
         /// <summary> Prints the order's cheque: asks every registered cheque processor and gives back what they add after it, as text lines. </summary>
@@ -201,6 +202,7 @@ namespace Resto.Front.Api.Host
             PluginContext.Integration = null;
         }
 
+        /// <summary> The order itself, as the front changes it (plug-ins get snapshots). </summary>
         internal FrontOrder Find(Guid orderId)
         {
             lock (Sync)
