@@ -3,6 +3,7 @@ using Resto.Front.Api.UI;
 using SailPlayPlugin.App.Extensions;
 using SailPlayPlugin.App.Extensions.Order;
 using SailPlayPlugin.App.Helpers;
+using SailPlayPlugin.App.Wpf.Base;
 using SailPlayPlugin.App.Wpf.Views;
 using Serilog;
 using System;

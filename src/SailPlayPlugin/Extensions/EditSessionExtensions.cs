@@ -26,7 +26,7 @@ namespace SailPlayPlugin.App.Extensions
         /// <summary>
         /// Отчищает список подарков в калькуляции.
         /// </summary>
-        public static IEditSession ClearingGiftsFromOrder(this IEditSession editSession, Order order)
+        public static IEditSession ClearingGiftsFromOrder(this IEditSession editSession, Resto.Front.Api.Data.Orders.IOrder order)
         {
             CalcResponceContent? responceCalcContent = order.GetMarketingActionCalcData();
             if (responceCalcContent == null)
@@ -81,7 +81,7 @@ namespace SailPlayPlugin.App.Extensions
             return editSession;
         }
 
-        public static IEditSession ClearSailPlayPrefers(this IEditSession editSession, Order order)
+        public static IEditSession ClearSailPlayPrefers(this IEditSession editSession, Resto.Front.Api.Data.Orders.IOrder order)
         {
             var discountPaymentType = PluginContext
                 .Operations

@@ -1,5 +1,4 @@
 using Awesome.Iiko.SailPlayClients.Enums;
-using Awesome.Iiko.SailPlayClients.Requests;
 using Resto.Front.Api.Attributes.JetBrains;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Organization;
@@ -12,7 +11,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using SailPlayPlugin.App.Extensions;
 using SailPlayPlugin.App.Extensions.Order;
-using SailPlayPlugin.App.Localization;
 using SailPlayPlugin.App.Wpf.Views;
 using DeliveryOrder = Resto.Front.Api.Data.Orders.IDeliveryOrder;
 using Resto.Front.Api;

@@ -2,8 +2,6 @@ using System;
 using System.Threading.Tasks;
 using Awesome.Iiko.SailPlayClients.Enums;
 using Awesome.Iiko.SailPlayClients.Models;
-using Awesome.Iiko.SailPlayClients.Requests;
-using NorvimexDeliveryClient.Requests;
 using Resto.Front.Api.Attributes.JetBrains;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;

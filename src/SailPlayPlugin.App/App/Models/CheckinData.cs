@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Awesome.Iiko.SailPlayClients.Base;
 using Awesome.Iiko.SailPlayClients.Enums;
+using Awesome.Iiko.SailPlayClients.Extensions;
 using Awesome.Iiko.SailPlayClients.Models;
 using Awesome.Iiko.SailPlayClients.Params;
 using Awesome.Iiko.SailPlayClients.ResponceContent;

@@ -1,4 +1,3 @@
-using Awesome.Iiko.ViewSession.Extentions.OperationService;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Editors;
 using Resto.Front.Api.Exceptions;

@@ -1,6 +1,5 @@
 using Resto.Front.Api;
 using Resto.Front.Api.UI;
-using SailPlayPlugin.App.Exceptions;
 using SailPlayPlugin.App.Extensions;
 using SailPlayPlugin.App.Extensions.Order;
 using SailPlayPlugin.App.Helpers;

@@ -58,11 +58,11 @@ namespace SailPlayPlugin.App.Wpf.ViewModels
         public RelayCommand MaleSelectCommand => new RelayCommand(_ =>
         {
             Model?.MaleSelect();
-        }, _ => Gender == Gender.Male);
+        }, _ => Gender != Gender.Male);
         public RelayCommand FemaleSelectCommand => new RelayCommand(_ =>
         {
             Model?.FemaleSelect();
-        }, _ => Gender == Gender.Female);
+        }, _ => Gender != Gender.Female);
 
         public RelayCommand CloseCommand => new RelayCommand(_ =>
         {
