@@ -112,6 +112,20 @@ namespace SailPlayPlugin.Tests
         }
 
         [Fact]
+        public void DisposedPluginNeitherSendsClosedOrdersNorPrintsTheLoyaltyBlock()
+        {
+            using (var host = new PluginHost())
+            {
+                var order = CheckedInOrder(host, 100);
+                host.Plugin.Dispose();
+
+                Assert.Empty(host.Front.PrintCheque(order));
+                host.Front.CloseOrder(order);
+                Assert.False(PluginHost.Becomes(() => host.SailPlay.Purchases.Count > 0, 1));
+            }
+        }
+
+        [Fact]
         public void CalcDiscountAndClearingTakeTheScreensPath()
         {
             using (var host = new PluginHost())
@@ -129,10 +143,13 @@ namespace SailPlayPlugin.Tests
                 Assert.Equal(190m, calc.Cart.Positions.Single().NewPrice);
                 Assert.Equal(host.Cake.Id, calc.GetGifts().Single().Sku);
 
-                order.AddProduct(host.Cake, 1, 1m);
                 order.AddSailPlayDiscount(20);
                 Assert.Equal(20, order.GetSailPlayPointsCount());
                 Assert.Equal(10m, order.GetSailPlayDiscountPointsCount());
+                var gift = order.Items.OfType<IOrderProductItem>().Single(item => item.Product.Id == host.Cake.Id);
+                Assert.Equal(1m, gift.Price);
+                var lines = host.Front.PrintCheque(order);
+                Assert.Equal(" Cake", lines[lines.IndexOf("string_gifts".GetCultureString()) + 1]);
 
                 host.Front.Operations.CreateEditSession().ClearSailPlayPrefers(order).SubmitChanges(host.Front.Operations);
 

@@ -90,6 +90,18 @@ namespace SailPlayPlugin.App.Extensions.Order
 					{
 						Log.Information(ex.Message);
 					}
+
+					foreach (var gift in marketingActionCalcData.GetGifts())
+					{
+						try
+						{
+							order = order.AddOrderProductGiftItem(operationService.GetProductById(gift.Sku), 1, gift.Price, operationService);
+						}
+						catch (EntityNotFoundException ex)
+						{
+							Log.Warning("When adding a gift item, no product was found with {ProductId}. Error: {ErrorMessage}", gift.Sku, ex.Message);
+						}
+					}
 				}
 			}
 			catch (Exception ex)
