@@ -42,6 +42,7 @@ namespace SailPlayPlugin.Tests
                 Action("", 2, "type", "coupon"),
                 Action("General", 2, "type", "general"),
                 Action("Personal", 2, "Personal", "1"),
+                new MarketingActionItem { Name = "Labelled", Status = 2, Attributes = new Dictionary<string, string> { { "type", "general" }, { "label", "coupon" } } },
                 Action("Second coupon", 2, "TYPE", "Coupon"),
                 Action("Third coupon", 2, "type", "coupon")
             };

@@ -150,11 +150,13 @@ namespace SailPlayPlugin.Tests
                 Assert.Equal(1m, gift.Price);
                 var lines = host.Front.PrintCheque(order);
                 Assert.Equal(" Cake", lines[lines.IndexOf("string_gifts".GetCultureString()) + 1]);
+                var bought = order.AddProduct(host.Cake, 1, 1m);
 
                 host.Front.Operations.CreateEditSession().ClearSailPlayPrefers(order).SubmitChanges(host.Front.Operations);
 
                 Assert.Empty(order.Payments);
-                Assert.Equal(new[] { host.Coffee.Id }, order.Items.OfType<IOrderProductItem>().Select(item => item.Product.Id));
+                Assert.Equal(new[] { host.Coffee.Id, host.Cake.Id }, order.Items.OfType<IOrderProductItem>().Select(item => item.Product.Id));
+                Assert.Equal(bought.Id, order.Items.Last().Id);
             }
         }
     }

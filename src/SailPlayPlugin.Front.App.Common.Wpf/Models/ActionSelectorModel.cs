@@ -79,6 +79,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 catch (Exception ex)
                 {
                     Log.Error(ex, ex.Message);
+                    _onError?.Invoke(ex);
                 }
                 finally
                 {

@@ -58,6 +58,9 @@ namespace SailPlayPlugin.App.Extensions
                             if (orderProductItem.Price != item.Price)
                                 return;
 
+                            if (!order.PositionIsGift(orderProductItem.Id))
+                                return;
+
                             editSession.DeleteOrderItem(order, orderRootItem);
                         }
                     });

@@ -54,14 +54,14 @@ namespace SailPlayPlugin.App.Handlers
         internal DeliveryOrderHandler()
         {
             _createdOrderIds = PluginContext.Operations.GetOrders(false, false)
-                .Where(item => item is DeliveryOrder)
-                .Select(item => item.Id)
+                .OfType<DeliveryOrder>()
+                .Select(item => item.DeliveryId)
                 .ToList();
             _closedOrderIds = PluginContext
                 .Operations.GetOrders(false, false)
-                .Where(item => item is DeliveryOrder)
+                .OfType<DeliveryOrder>()
                 .Where(item => item.Status == OrderStatus.Closed)
-                .Select(item => item.Id)
+                .Select(item => item.DeliveryId)
                 .ToList();
             var disp = new CompositeDisposable();
 
@@ -75,7 +75,7 @@ namespace SailPlayPlugin.App.Handlers
             // Подписка на событие закрытия заказа на доставку и передача в SailPlay
             disp.Add(PluginContext.Notifications.DeliveryOrderChanged
                 .Where(item => item.Entity.Status == OrderStatus.Closed)
-                .Where(item => !_closedOrderIds.Contains(item.Entity.DeliveryId))
+                .Where(item => { lock (_closedOrderIds) return !_closedOrderIds.Contains(item.Entity.DeliveryId); })
                 .Subscribe(DeliveryOrderClosedHandle));
 
             // Подписка на событие отмены заказа на доставку - удаление из SailPlay
@@ -150,7 +150,7 @@ namespace SailPlayPlugin.App.Handlers
         /// </summary>
         private void DeliveryOrderClosedHandle(EntityChangedEventArgs<DeliveryOrder> arg)
         {
-            _closedOrderIds.Add(arg.Entity.DeliveryId);
+            lock (_closedOrderIds) _closedOrderIds.Add(arg.Entity.DeliveryId);
 
             Task.Run(() =>
             {
@@ -188,6 +188,10 @@ namespace SailPlayPlugin.App.Handlers
         private void DeliveryOrderChangedHandle(EntityChangedEventArgs<DeliveryOrder> arg)
         {
             _createdOrderIds.Add(arg.Entity.DeliveryId);
+
+            // Уже закрытую доставку передает в SailPlay задача ниже, после получения расчета
+            if (arg.Entity.Status == OrderStatus.Closed)
+                lock (_closedOrderIds) _closedOrderIds.Add(arg.Entity.DeliveryId);
 
             Task.Run(() =>
             {

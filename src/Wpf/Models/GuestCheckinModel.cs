@@ -260,8 +260,11 @@ namespace SailPlayPlugin.App.Wpf.Models
                     order.SetCheckinData(CheckinData.Parse(userInfo, false), _operationService);
                 }
                 else
+                {
                     _operationService.AddErrorMessage(CultureHelper
                         .GetCultureString("string_you_must_enter_phone_or_card_number"));
+                    return;
+                }
 
                 SetLoadingMessage(CultureHelper.GetCultureString("string_opening_information_about_guest"));
 

@@ -317,13 +317,11 @@ namespace SailPlayPlugin.App.Models
                         .Where(item => !string.IsNullOrWhiteSpace(item.Name))
                         .Where(item =>
                                    item.Attributes
-                                       .Any(attribute => attribute.Key.Equals("type", StringComparison.OrdinalIgnoreCase)) &&
+                                       .Any(attribute => attribute.Key.Equals("type", StringComparison.OrdinalIgnoreCase) &&
+                                                         attribute.Value.Equals("coupon", StringComparison.OrdinalIgnoreCase)) ||
                                    item.Attributes
-                                       .Any(attribute => attribute.Value.Equals("coupon", StringComparison.OrdinalIgnoreCase)) ||
-                                   item.Attributes
-                                       .Any(attribute => attribute.Key.Equals("Personal", StringComparison.OrdinalIgnoreCase)) &&
-                                   item.Attributes
-                                       .Any(attribute => attribute.Value.Equals("1", StringComparison.OrdinalIgnoreCase)))
+                                       .Any(attribute => attribute.Key.Equals("Personal", StringComparison.OrdinalIgnoreCase) &&
+                                                         attribute.Value.Equals("1", StringComparison.OrdinalIgnoreCase)))
                         .Select(item => new MarketingAction
                                 {
                                     Description = item?.Name ?? CultureHelper.GetCultureString("string_no_description")
@@ -405,8 +403,9 @@ namespace SailPlayPlugin.App.Models
                             })
                     .Where(item => item != null);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                Log.Error(exception, "Failed to get guest's attributes: {ErrorMessage}", exception.Message);
                 return Enumerable.Empty<Product>();
             }
         }

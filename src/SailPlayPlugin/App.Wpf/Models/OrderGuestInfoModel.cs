@@ -295,7 +295,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 try
                 {
                     var count = _ordersHistoryList?.Count ?? 0;
-                    return OrdersHistoryIndexView < count / 7;
+                    return OrdersHistoryIndexView < (count - 1) / 7;
                 }
                 catch (Exception ex)
                 {
@@ -334,7 +334,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 try
                 {
                     var count = _pointsHistoryList?.Count ?? 0;
-                    return PointsHistoryIndexView < count / 7;
+                    return PointsHistoryIndexView < (count - 1) / 7;
                 }
                 catch (Exception ex)
                 {

@@ -36,6 +36,8 @@ namespace SailPlayPlugin.App.Helpers
             catch (Exception exception)
             {
                 Log.Error(exception, "Failed to check promo code {Promocode}: {ErrorMessage}", promocode, exception.Message);
+                PluginContext.Operations.AddErrorMessage(
+                    string.Format("string_promocode_cannot_be_applied".GetCultureString(), exception.Message));
 
                 return false;
             }

@@ -104,8 +104,8 @@ namespace SailPlayPlugin.App.Extensions.Order
 
 				var paymentTypeGroup = order
 						.Payments
-						.Where(item => item.Type.Id != discountPaymentType.Id)
-						.Where(item => item.Type.Id != pointsPaymentType.Id)
+						.Where(item => item.Type.Id != discountPaymentType?.Id)
+						.Where(item => item.Type.Id != pointsPaymentType?.Id)
 						.GroupBy(item => item.Type.Kind)
 						.Select(item => item.Key);
 

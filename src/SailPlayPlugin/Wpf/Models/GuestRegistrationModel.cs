@@ -327,18 +327,12 @@ namespace SailPlayPlugin.App.Wpf.Models
 
                         _operationService.GetOrderById(_orderId.Value).SetCheckinData(
                             CheckinData.Parse(data), _operationService);
-
-                        PluginContext.ViewSession.ShowView(() =>
-                        {
-                            return GuestProfileView.Generator(_phone, _orderId, _viewManager, _operationService, _onError);
-                        });
                     }
-                    else
+
+                    PluginContext.ViewSession.ShowView(() =>
                     {
-                        _operationService.AddErrorMessage("string_account_has_not_been_created".GetCultureString());
-
-                        Log.Error("The account has not been created. Order ID is empty.");
-                    }
+                        return GuestProfileView.Generator(_phone, _orderId, _viewManager, _operationService, _onError);
+                    });
                 }
                 catch (Exception ex)
                 {

@@ -295,7 +295,8 @@ namespace SailPlayPlugin.App.Wpf.Models
                         order.SetCheckinData(CheckinData.Parse(data), _operationService);
                     }
 
-                    if (!string.IsNullOrWhiteSpace(data.FirstName)
+                    if (_orderId.HasValue
+                        && !string.IsNullOrWhiteSpace(data.FirstName)
                         && !string.IsNullOrWhiteSpace(data.LastName)
                         && !string.IsNullOrWhiteSpace(data.MiddleName))
                     {
