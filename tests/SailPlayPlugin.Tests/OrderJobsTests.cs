@@ -99,11 +99,11 @@ namespace SailPlayPlugin.Tests
                 string Pair(string key, string right) => lines.Single(line => line.StartsWith(key.GetCultureString()) && line.EndsWith(" " + right));
                 Assert.Contains(lines, line => line.StartsWith(" Coffee") && line.EndsWith("-40.00"));
                 Pair("string_written_off_bonuses", "-100");
-                Pair("string_stock_discount", "-40.00");
+                Pair("string_promotion_discount", "-40.00");
                 Pair("string_total_discount", "-140.00");
-                Pair("string_bonuses_before_surgery", "300");
+                Pair("string_bonuses_before_purchase", "300");
                 Pair("string_accumulated_bonuses", "18");
-                Pair("string_bonus_after_surgery", "218");
+                Pair("string_bonus_after_purchase", "218");
 
                 var plain = host.Front.AddOrder(3, host.Cashier);
                 plain.AddProduct(host.Cake, 1);

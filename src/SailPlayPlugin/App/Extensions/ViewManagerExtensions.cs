@@ -23,7 +23,7 @@ namespace SailPlayPlugin.App.Extensions
                         if (item != null && item.Status == 0)
                             return false;
                         window.Dispatcher.Invoke(() => window.WindowState = WindowState.Minimized);
-                        var resh = viewManager.ShowYesNoPopup(CultureHelper.GetCultureString("string_share_calculation_error"), CultureHelper.GetCultureString("string_failed_to_calculate_shares_for_this_order"));
+                        var resh = viewManager.ShowYesNoPopup(CultureHelper.GetCultureString("string_promotion_calculation_error"), CultureHelper.GetCultureString("string_failed_to_calculate_promotions_for_this_order"));
                         if (resh)
                             window.Dispatcher.Invoke(() => window.WindowState = WindowState.Maximized);
                         return resh;

@@ -178,7 +178,7 @@ namespace SailPlayPlugin.App.Processors
 						}
 						if (discountPointsCount > 0)
 						{
-							afterCheque.Add(new XElement("pair", new XAttribute("left", CultureHelper.GetCultureString("string_stock_discount")), new XAttribute("right", $"-{discountPointsCount:0.00}")));
+							afterCheque.Add(new XElement("pair", new XAttribute("left", CultureHelper.GetCultureString("string_promotion_discount")), new XAttribute("right", $"-{discountPointsCount:0.00}")));
 
 							calc.Cart.Positions.Where(item => item.Price - item.NewPrice > 0).ToList().ForEach(item =>
 							{
@@ -211,12 +211,12 @@ namespace SailPlayPlugin.App.Processors
 					if (checkin != null)
 					{
 						afterCheque.Add(new XElement("line"));
-						afterCheque.Add(new XElement("pair", new XAttribute("left", CultureHelper.GetCultureString("string_bonuses_before_surgery")), new XAttribute("right", checkin.TotalPoints.ToString())));
+						afterCheque.Add(new XElement("pair", new XAttribute("left", CultureHelper.GetCultureString("string_bonuses_before_purchase")), new XAttribute("right", checkin.TotalPoints.ToString())));
 						afterCheque.Add(new XElement("pair", new XAttribute("left", CultureHelper.GetCultureString("string_accumulated_bonuses")), new XAttribute("right", calc.Cart.TotalPoints.ToString())));
 						afterCheque.Add(new XElement("pair", new XAttribute("left", CultureHelper.GetCultureString("string_written_off_bonuses")), new XAttribute("right", pointsCount.ToString())));
 						afterCheque.Add(new XElement("line"));
 						int totalPoints = checkin.TotalPoints - pointsCount + calc.Cart.TotalPoints;
-						afterCheque.Add(new XElement("pair", new XAttribute("left", CultureHelper.GetCultureString("string_bonus_after_surgery")), new XAttribute("right", totalPoints.ToString())));
+						afterCheque.Add(new XElement("pair", new XAttribute("left", CultureHelper.GetCultureString("string_bonus_after_purchase")), new XAttribute("right", totalPoints.ToString())));
 					}
 				}
 				catch (Exception ex)

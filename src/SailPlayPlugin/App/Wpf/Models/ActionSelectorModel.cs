@@ -66,7 +66,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     order.ClearPromocodeData(_operationService)
                         .SetCheckinData(null, _operationService);
 
-                    SetLoadingMessage(CultureHelper.GetCultureString("string_calculation_of_shares_for_order"));
+                    SetLoadingMessage(CultureHelper.GetCultureString("string_calculation_of_promotions_for_order"));
                     _viewManager.ShowRetryCalcIfError(_operationService, order, ViewModel.Window);
 
                     SetLoadingMessage(CultureHelper.GetCultureString("string_apply_promotions_to_an_order"));

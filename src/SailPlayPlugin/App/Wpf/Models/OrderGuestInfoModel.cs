@@ -1019,7 +1019,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     #endregion
 
                     // Синхронизация всех скидок SailPlay
-                    SetLoadingMessage(CultureHelper.GetCultureString("string_calculation_of_shares_for_order"));
+                    SetLoadingMessage(CultureHelper.GetCultureString("string_calculation_of_promotions_for_order"));
                     _viewManager.ShowRetryCalcIfError(OperationService, order, ViewModel.Window);
 
                     // Обработка заказа в SailPlay (применение всех скидок)

@@ -205,7 +205,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 {
                     var order = _operationService.GetOrderById(_orderId);
 
-                    SetLoadingMessage(CultureHelper.GetCultureString("string_calculation_of_shares_for_order"));
+                    SetLoadingMessage(CultureHelper.GetCultureString("string_calculation_of_promotions_for_order"));
                     _viewManager.ShowRetryCalcIfError(_operationService, order, ViewModel.Window);
 
                     SetLoadingMessage(CultureHelper.GetCultureString("string_apply_promotions_to_an_order"));
