@@ -111,7 +111,7 @@ namespace SailPlayPlugin.App.Wpf.Models
         /// <summary>
         /// Asks for the code on the host's keyboard.
         /// </summary>
-        public void ShowPromocodeKeyboard()
+        public void ShowSmsCodeKeyboard()
         {
             try
             {
