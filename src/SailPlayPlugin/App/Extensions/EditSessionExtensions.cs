@@ -65,12 +65,12 @@ namespace SailPlayPlugin.App.Extensions
                         }
                     });
                 }
-                catch (EntityNotFoundException entityNotFoundExceptione)
+                catch (EntityNotFoundException entityNotFoundException)
                 {
                     Serilog.Log.Warning(
                         "Product with id:{ProductId} not found: {ErrorMessage}",
                         item.Sku,
-                        entityNotFoundExceptione.Message);
+                        entityNotFoundException.Message);
                 }
                 catch (Exception exception)
                 {

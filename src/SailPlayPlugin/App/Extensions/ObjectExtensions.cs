@@ -34,10 +34,10 @@ namespace SailPlayPlugin.App.Extensions
         /// <returns> Строка XML с содержимым объекта </returns>
         public static string ToXml<T>(this T source) where T : class
         {
-            var xmlSerizalizer = new XmlSerializer(typeof(T));
+            var xmlSerializer = new XmlSerializer(typeof(T));
             using (var writer = new StringWriter())
             {
-                xmlSerizalizer.Serialize(writer, source);
+                xmlSerializer.Serialize(writer, source);
                 return writer.ToString();
             }
         }

@@ -64,68 +64,68 @@ namespace SailPlayPlugin.App.Extensions
                         }
                         else
                         {
-                            if (item is IOrderCompoundItem item1)
+                            if (item is IOrderCompoundItem compoundItem)
                             {
-                                if (item1.PrimaryComponent != null)
+                                if (compoundItem.PrimaryComponent != null)
                                 {
                                     result.Add(new Product()
                                     {
-                                        Id = Math.Abs(item1.Id.ToInt32() + item1.PrimaryComponent.Id.ToInt32()),
-                                        Sku = item1.PrimaryComponent.Product?.Id.ToString(),
-                                        Quantity = item1.Amount,
-                                        Price = item1.PrimaryComponent.ResultSum,
+                                        Id = Math.Abs(compoundItem.Id.ToInt32() + compoundItem.PrimaryComponent.Id.ToInt32()),
+                                        Sku = compoundItem.PrimaryComponent.Product?.Id.ToString(),
+                                        Quantity = compoundItem.Amount,
+                                        Price = compoundItem.PrimaryComponent.ResultSum,
                                         IsModifer = false,
-                                        ParentPositionNum = Math.Abs(item1.Id.ToInt32())
+                                        ParentPositionNum = Math.Abs(compoundItem.Id.ToInt32())
                                     });
-                                    item1.PrimaryComponent.Modifiers?.ToList().ForEach(modifier =>
+                                    compoundItem.PrimaryComponent.Modifiers?.ToList().ForEach(modifier =>
                                     {
                                         result.Add(new Product()
                                         {
-                                            Id = Math.Abs(item1.Id.ToInt32() + modifier.Id.ToInt32()),
+                                            Id = Math.Abs(compoundItem.Id.ToInt32() + modifier.Id.ToInt32()),
                                             Sku = modifier.Product?.Id.ToString(),
                                             Quantity = modifier.Amount,
                                             Price = modifier.ResultSum,
                                             IsModifer = true,
-                                            ParentPositionNum = Math.Abs(item1.Id.ToInt32() + item1.PrimaryComponent.Id.ToInt32())
+                                            ParentPositionNum = Math.Abs(compoundItem.Id.ToInt32() + compoundItem.PrimaryComponent.Id.ToInt32())
                                         });
                                     });
                                 }
 
-                                if (item1.SecondaryComponent != null)
+                                if (compoundItem.SecondaryComponent != null)
                                 {
                                     result.Add(new Product()
                                     {
-                                        Id = Math.Abs(item1.Id.ToInt32() + item1.SecondaryComponent.Id.ToInt32()),
-                                        Sku = item1.SecondaryComponent.Product?.Id.ToString(),
-                                        Quantity = item1.Amount,
-                                        Price = item1.SecondaryComponent.ResultSum,
+                                        Id = Math.Abs(compoundItem.Id.ToInt32() + compoundItem.SecondaryComponent.Id.ToInt32()),
+                                        Sku = compoundItem.SecondaryComponent.Product?.Id.ToString(),
+                                        Quantity = compoundItem.Amount,
+                                        Price = compoundItem.SecondaryComponent.ResultSum,
                                         IsModifer = false,
-                                        ParentPositionNum = Math.Abs(item1.Id.ToInt32())
+                                        ParentPositionNum = Math.Abs(compoundItem.Id.ToInt32())
                                     });
-                                    item1.SecondaryComponent.Modifiers?.ToList().ForEach(modifier =>
+                                    compoundItem.SecondaryComponent.Modifiers?.ToList().ForEach(modifier =>
                                     {
                                         result.Add(new Product()
                                         {
-                                            Id = Math.Abs(item1.Id.ToInt32() + modifier.Id.ToInt32()),
+                                            Id = Math.Abs(compoundItem.Id.ToInt32() + modifier.Id.ToInt32()),
                                             Sku = modifier.Product?.Id.ToString(),
                                             Quantity = modifier.Amount,
                                             Price = modifier.ResultSum,
                                             IsModifer = true,
-                                            ParentPositionNum = Math.Abs(item1.Id.ToInt32() + item1.SecondaryComponent.Id.ToInt32())
+                                            ParentPositionNum = Math.Abs(compoundItem.Id.ToInt32() + compoundItem.SecondaryComponent.Id.ToInt32())
                                         });
                                     });
                                 }
 
-                                item1.CommonModifiers?.ToList().ForEach(modifier =>
+                                compoundItem.CommonModifiers?.ToList().ForEach(modifier =>
                                 {
                                     result.Add(new Product()
                                     {
-                                        Id = Math.Abs(item1.Id.ToInt32() + modifier.Id.ToInt32()),
+                                        Id = Math.Abs(compoundItem.Id.ToInt32() + modifier.Id.ToInt32()),
                                         Sku = modifier.Product?.Id.ToString(),
                                         Quantity = modifier.Amount,
                                         Price = modifier.ResultSum,
                                         IsModifer = true,
-                                        ParentPositionNum = Math.Abs(item1.Id.ToInt32())
+                                        ParentPositionNum = Math.Abs(compoundItem.Id.ToInt32())
                                     });
                                 });
                             }

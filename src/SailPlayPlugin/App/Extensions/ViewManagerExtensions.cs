@@ -23,10 +23,10 @@ namespace SailPlayPlugin.App.Extensions
                         if (item != null && item.Status == 0)
                             return false;
                         window.Dispatcher.Invoke(() => window.WindowState = WindowState.Minimized);
-                        var resh = viewManager.ShowYesNoPopup(CultureHelper.GetCultureString("string_promotion_calculation_error"), CultureHelper.GetCultureString("string_failed_to_calculate_promotions_for_this_order"));
-                        if (resh)
+                        var retry = viewManager.ShowYesNoPopup(CultureHelper.GetCultureString("string_promotion_calculation_error"), CultureHelper.GetCultureString("string_failed_to_calculate_promotions_for_this_order"));
+                        if (retry)
                             window.Dispatcher.Invoke(() => window.WindowState = WindowState.Maximized);
-                        return resh;
+                        return retry;
                     })
                     .Retry(20, (restResponse, retryNumber, context) =>
                     {

@@ -123,18 +123,18 @@ namespace SailPlayPlugin.App.Handlers
                 if (!deliveryOrder.IsNorvimexDelivery())
                     return;
 
-                RestResponse<DeletedPurchaseResponceContent> data = OrderExt.DeleteFromSailPlay(order);
-                if (data == null)
+                RestResponse<DeletedPurchaseResponceContent> response = OrderExt.DeleteFromSailPlay(order);
+                if (response == null)
                 {
                     throw new System.OperationCanceledException();
                 }
-                if (data.Data == null)
+                if (response.Data == null)
                 {
                     throw new System.OperationCanceledException();
                 }
-                if (data.Data.Status != ResponceStatus.Success)
+                if (response.Data.Status != ResponceStatus.Success)
                 {
-                    if (data.Data.Message.Contains("Purchase not found"))
+                    if (response.Data.Message.Contains("Purchase not found"))
                     {
                         // silence
                     }

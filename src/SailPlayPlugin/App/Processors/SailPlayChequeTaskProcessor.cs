@@ -182,7 +182,7 @@ namespace SailPlayPlugin.App.Processors
 
 							calc.Cart.Positions.Where(item => item.Price - item.NewPrice > 0).ToList().ForEach(item =>
 							{
-								var count = item.Price - item.NewPrice;
+								var discount = item.Price - item.NewPrice;
 								string productName = "";
 								try
 								{
@@ -192,7 +192,7 @@ namespace SailPlayPlugin.App.Processors
 								{
 									Log.Error(ex, ex.Message);
 								}
-								afterCheque.Add(new XElement("pair", new XAttribute("left", $" {productName}"), new XAttribute("right", $"-{count:0.00}")));
+								afterCheque.Add(new XElement("pair", new XAttribute("left", $" {productName}"), new XAttribute("right", $"-{discount:0.00}")));
 							});
 						}
 						afterCheque.Add(new XElement("line"));

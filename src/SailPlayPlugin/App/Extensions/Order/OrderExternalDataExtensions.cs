@@ -17,7 +17,7 @@ namespace SailPlayPlugin.App.Extensions.Order
 
 			OrderExternalData<T> externalData = null;
 
-			var waitRetryForever = Policy
+			var waitAndRetry = Policy
 				.Handle<EntityAlreadyInUseException>()
 				.WaitAndRetry(
 					5,
@@ -56,7 +56,7 @@ namespace SailPlayPlugin.App.Extensions.Order
 
 			try
 			{
-				waitRetryForever.Execute(() =>
+				waitAndRetry.Execute(() =>
 				{
 					externalData = OrderExternalDataExtensions.SetExternalData(order, key, data, operationService);
 				});
@@ -65,7 +65,7 @@ namespace SailPlayPlugin.App.Extensions.Order
 			{
 				try
 				{
-					waitRetryForever.Execute(() =>
+					waitAndRetry.Execute(() =>
 					{
 						externalData = OrderExternalDataExtensions.SetExternalData(order, key, data, PluginContext.Operations);
 					});

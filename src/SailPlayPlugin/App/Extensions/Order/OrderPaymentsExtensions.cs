@@ -76,15 +76,15 @@ namespace SailPlayPlugin.App.Extensions.Order
 					Log.Information("Sum of points for substitution in receipt: {Points}", points);
 					Log.Information("Estimated discount amount for substitution in receipt: {Discount}", discount);
 
-					var editSource = operationService.CreateEditSession();
+					var editSession = operationService.CreateEditSession();
 
 					order = order
-						.AddPoints(points, editSource)
-						.AddDiscount(discount, editSource);
+						.AddPoints(points, editSession)
+						.AddDiscount(discount, editSession);
 
 					try
 					{
-						editSource.SubmitChanges(operationService);
+						editSession.SubmitChanges(operationService);
 					}
 					catch (InvalidOperationException ex)
 					{

@@ -36,13 +36,13 @@ namespace SailPlayPlugin.App.Extensions.Order
 
             try
             {
-                var attribures = order.GetOrderAttributes();
+                var attributes = order.GetOrderAttributes();
                 var response = PluginContext.PurchaseClient.CreatePurchase(new Dictionary<Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam, object>
                 {
                     { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.DocumentNum, order.GetSailPlayOrderNum() },
                     { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.PurchaseType, 1 },
                     { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.CalcId, calcId },
-                    { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.FieldsAttributes, attribures }
+                    { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.FieldsAttributes, attributes }
                 }, new KeyValuePair<Awesome.Iiko.SailPlayClients.Params.UserIdParam, object>(Awesome.Iiko.SailPlayClients.Params.UserIdParam.Phone, phone));
 
                 if (response?.Data?.Status == ResponceStatus.Ok)
@@ -72,7 +72,7 @@ namespace SailPlayPlugin.App.Extensions.Order
 
             try
             {
-                var attribures = order.GetOrderAttributes();
+                var attributes = order.GetOrderAttributes();
                 var checkin = order.GetCheckinData();
 
                 RestSharp.RestResponse<PurchaseResponceContent> response;
@@ -86,7 +86,7 @@ namespace SailPlayPlugin.App.Extensions.Order
                         { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.PointsSum, order.GetSailPlayPointsCount() },
                         { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.Cart, order.Items.GetCart() },
                         { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.PurchaseType, 1 },
-                        { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.FieldsAttributes, attribures }
+                        { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.FieldsAttributes, attributes }
                     }, new KeyValuePair<Awesome.Iiko.SailPlayClients.Params.UserIdParam, object>(Awesome.Iiko.SailPlayClients.Params.UserIdParam.Phone, checkin.UserPhone));
                 }
                 else
@@ -98,7 +98,7 @@ namespace SailPlayPlugin.App.Extensions.Order
                         { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.PointsSum, 0 },
                         { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.Cart, order.Items.GetCart() },
                         { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.PurchaseType, 1 },
-                        { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.FieldsAttributes, attribures }
+                        { Awesome.Iiko.SailPlayClients.Params.CreatePurchaseParam.FieldsAttributes, attributes }
                     }, default(KeyValuePair<Awesome.Iiko.SailPlayClients.Params.UserIdParam, object>));
                 }
 

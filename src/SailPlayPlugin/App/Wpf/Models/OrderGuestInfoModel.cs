@@ -993,14 +993,14 @@ namespace SailPlayPlugin.App.Wpf.Models
                                 ViewModel.Window.WindowState = WindowState.Minimized;
                             });
 
-                            bool isSmsCorret = false;
+                            bool isSmsCorrect = false;
 
                             SmsKeyboardView
-                                .Generator(Phone, _viewManager, (isCorrect) => isSmsCorret = isCorrect)
+                                .Generator(Phone, _viewManager, (isCorrect) => isSmsCorrect = isCorrect)
                                 .ShowDialog();
 
                             // Проверка что смс прошло так что продолжаем работать
-                            if (!isSmsCorret)
+                            if (!isSmsCorrect)
                             {
                                 OperationService.AddErrorMessage(CultureHelper.GetCultureString("string_sms_code_was_not_confirmed_for_payment_you_need_to_confirm"));
                                 return;
@@ -1497,7 +1497,7 @@ namespace SailPlayPlugin.App.Wpf.Models
         /// <summary>
         /// Приведение произвольной коллекции к формату с заполнением empty элементами до нужного количества шт
         /// </summary>
-        private ObservableCollection<T> GetValideCollection<T>(ObservableCollection<T> collection, int maxCount, Func<T> emtpyItemGenerator)
+        private ObservableCollection<T> GetValideCollection<T>(ObservableCollection<T> collection, int maxCount, Func<T> emptyItemGenerator)
         {
             try
             {
@@ -1508,7 +1508,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     var list = new ObservableCollection<T>(collection);
                     for (int i = 0; i < maxCount - collection.Count; i++)
                     {
-                        list.Add(emtpyItemGenerator());
+                        list.Add(emptyItemGenerator());
                     }
 
                     return list;
