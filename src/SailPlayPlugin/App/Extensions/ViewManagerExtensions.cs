@@ -20,7 +20,7 @@ namespace SailPlayPlugin.App.Extensions
                     Policy
                     .HandleResult<Awesome.Iiko.SailPlayClients.ResponceContent.CalcResponceContent>(item =>
                     {
-                        if (item != null && item.Status == 0)
+                        if (item != null && item.Status == Awesome.Iiko.SailPlayClients.Enums.ResponceStatus.Success)
                             return false;
                         window.Dispatcher.Invoke(() => window.WindowState = WindowState.Minimized);
                         var retry = viewManager.ShowYesNoPopup(CultureHelper.GetCultureString("string_promotion_calculation_error"), CultureHelper.GetCultureString("string_failed_to_calculate_promotions_for_this_order"));

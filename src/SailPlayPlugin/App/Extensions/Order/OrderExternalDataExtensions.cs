@@ -21,7 +21,7 @@ namespace SailPlayPlugin.App.Extensions.Order
 				.Handle<EntityAlreadyInUseException>()
 				.WaitAndRetry(
 					5,
-					item => TimeSpan.FromSeconds(0),
+					item => TimeSpan.Zero,
 					(ex, timeSpan, retryNumber, context) =>
 					{
 						Log.Information(

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Awesome.Iiko.SailPlayClients.Enums;
 using Awesome.Iiko.SailPlayClients.Interfaces;
 using Awesome.Iiko.SailPlayClients.Params;
 using Resto.Front.Api;
@@ -233,7 +234,7 @@ namespace SailPlayPlugin.App.Wpf.Models
 
                     var userInfo = PluginContext.UserClient.GetUserInfo(
                         new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, Phone)).Data;
-                    if (userInfo == null || userInfo.Status != 0)
+                    if (userInfo == null || userInfo.Status != ResponceStatus.Ok)
                     {
                         // Сообщить ошибку
                         _operationService.AddErrorMessage(string.Format(
@@ -248,7 +249,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     // Получить информацию о госте
                     var userInfo = PluginContext.UserClient.GetUserInfo(
                         new KeyValuePair<UserIdParam, object>(UserIdParam.CardNumber, CardNumber)).Data;
-                    if (userInfo == null || userInfo.Status != 0)
+                    if (userInfo == null || userInfo.Status != ResponceStatus.Ok)
                     {
                         // Сообщить ошибку
                         _operationService.AddErrorMessage(string.Format(

@@ -314,7 +314,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     }
                 )?.Data;
 
-                if (newUserData is null || newUserData.Status != 0)
+                if (newUserData is null || newUserData.Status != ResponceStatus.Ok)
                 {
                     // Сообщить ошибку
                     _operationService.AddErrorMessage(CultureHelper.GetCultureString("string_failed_to_save_user_data"));
@@ -344,7 +344,7 @@ namespace SailPlayPlugin.App.Wpf.Models
         private void LoadUserInfo()
         {
             var userInfo =  PluginContext.UserClient.GetUserInfo(new KeyValuePair<UserIdParam, object>(UserIdParam.Phone, _phone)).Data;
-            if (userInfo is null || userInfo.Status != 0)
+            if (userInfo is null || userInfo.Status != ResponceStatus.Ok)
             {
                 // Сообщить ошибку
                 _operationService.AddErrorMessage(string.Format(CultureHelper.GetCultureString("string_failed_to_get_information_about_user_number"), _phone));
