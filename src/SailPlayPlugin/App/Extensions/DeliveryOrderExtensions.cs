@@ -6,9 +6,7 @@ namespace SailPlayPlugin.App.Extensions
     {
         public static bool IsNorvimexDelivery(this IDeliveryOrder deliveryOrder)
         {
-            string? OriginName = (deliveryOrder as IOrder)?.OriginName;
-
-            return OriginName?.ToUpper() == "EVO";
+            return deliveryOrder?.OriginName?.ToUpper() == "EVO";
         }
     }
 }

@@ -170,7 +170,7 @@ namespace SailPlayPlugin.App.Handlers
                                 ?.Value
                                 ?.Replace("+", "");
 
-                            deliveryOrder.SendToSailPlay((calcId.Value), phone);
+                            deliveryOrder.SendToSailPlay(calcId.Value, phone);
                         }
                     }
                 }

@@ -131,8 +131,7 @@ namespace SailPlayPlugin.App.Processors
 						.ToList()
 						.ForEach(item =>
 						{
-							string str = item.text.Value;
-							afterCheque.Add(new XElement("left", str));
+							afterCheque.Add(new XElement("left", item.text.Value));
 							if (calc.Cart.TextBlocks.Count != item.index + 1)
 							{
 								afterCheque.Add(new XElement("np"));

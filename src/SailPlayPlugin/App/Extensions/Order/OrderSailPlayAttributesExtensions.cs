@@ -81,9 +81,7 @@ namespace SailPlayPlugin.App.Extensions.Order
 			{
 				try
 				{
-					var orderServiceType = deliveryOrder.OrderType.OrderServiceType;
-
-					return orderServiceType.ToString();
+					return deliveryOrder.OrderType.OrderServiceType.ToString();
 				}
 				catch (Exception)
 				{
@@ -113,8 +111,7 @@ namespace SailPlayPlugin.App.Extensions.Order
 
 				if (count == 1)
 				{
-					var paymentType = paymentTypeGroup.First();
-					return paymentType.ToString();
+					return paymentTypeGroup.First().ToString();
 				}
 				else if (count > 1)
 				{

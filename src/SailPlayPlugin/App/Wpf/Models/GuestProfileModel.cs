@@ -142,8 +142,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                 try
                 {
                     DateTime parsedDate = DateTime.Parse(CorrectBirthDate);
-                    var Now = DateTimeOffset.Now;
-                    if (parsedDate >= Now.DateTime)
+                    if (parsedDate >= DateTimeOffset.Now.DateTime)
                         return false;
                     return true;
                 }
@@ -327,7 +326,7 @@ namespace SailPlayPlugin.App.Wpf.Models
                     return;
                 }
                             
-                var order = _operationService.GetOrderById((Guid) _orderId);
+                var order = _operationService.GetOrderById(_orderId.Value);
                 
                 SetLoadingMessage(CultureHelper.GetCultureString("string_opening_information_about_guest"));
 
@@ -335,7 +334,7 @@ namespace SailPlayPlugin.App.Wpf.Models
 
                 // Переход к экрану информации о госте
                 PluginContext.ViewSession.ShowView(() => OrderGuestInfoView.Generator(
-                    (Guid) _orderId, 
+                    _orderId.Value, 
                     _viewManager,
                     _operationService, _onError));
             });
